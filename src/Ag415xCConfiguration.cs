@@ -6,6 +6,7 @@ using Agilent.B1500.Instrumentation.Bus;
 using Agilent.B1500.Instrumentation.Configuration.ServiceInterface;
 using Agilent.B1500.Instrumentation.Configuration.Resources;
 using Agilent.B1500.Instrumentation.Models.Generic.Intrinsics;
+using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Ag415xC.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.Ag415xC.Functions;
 using Agilent.B1500.Instrumentation.Models.Ag415xC.Functions.ServiceInterface;
@@ -301,7 +302,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
         }
 
 
-        public override ISmuZeroCancel
+        public override SpaFunctions.ISmuZeroCancel
         GetSmuZeroCancel()
         {
             return SmuZeroCancel;
