@@ -59,7 +59,7 @@ namespace Agilent.B1500.Instrumentation.Configuration.Tests
 
 		public void Dispose()
 		{
-			ConfigurationManager.AbortQuery();
+			if (ConfigurationManager.Querying) ConfigurationManager.AbortQuery();
 			WaitWhileQuerying();
 			try { ConfigurationManager.Reset(); } catch (Exception) { }
 			try { Directory.Delete(Root, true); } catch (IOException) { }
