@@ -173,6 +173,7 @@ namespace Agilent.B1500.Instrumentation.Configuration {
         public bool Query(TimeSpan timeout) {
             if (mutex.WaitOne(0, false)) {
                 try {
+                    queryException = null;
                     // If the query was aborted, QueryConfiguration returns null and this call
                     // throws. The catch then discards the configuration as it would for any other
                     // failure.
