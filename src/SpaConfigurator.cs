@@ -63,8 +63,7 @@ namespace Agilent.B1500.Instrumentation.Configuration {
                             query.Join();
                         } catch (ThreadStateException) { }
                     }
-                    // Rethrows the stored failure on every read until the next background query
-                    // clears it.
+                    // Rethrows the stored failure on every read until the next query clears it.
                     if (queryException != null) {
                         throw queryException;
                     }
