@@ -114,17 +114,17 @@ namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Primitives
 
         public static UnitConfiguration MockUpE5260A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "E5280B", "E5281B");
+            return MockUp(model, "E5290A", "E5291A", "E5291A");
         }
 
         public static UnitConfiguration MockUpE5262A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "E5281B", "E5281B");
+            return MockUp(model, "E5291A", "E5291A");
         }
 
         public static UnitConfiguration MockUpE5263A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "E5280B", "E5281B");
+            return MockUp(model, "E5290A", "E5291A");
         }
 
         public static UnitConfiguration MockUpE5270B(IControlUnitIO cuio, string model)
