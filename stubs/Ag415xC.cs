@@ -23,13 +23,7 @@ namespace Agilent.B1500.Instrumentation.Models.Ag415xC.Intrinsics
         public enum Frequencies { FreqAC50Hz = 50, FreqAC60Hz = 60 }
     }
 
-    public class IdnQ
-    {
-        public string ToCommandString()
-        {
-            return "*IDN?";
-        }
-    }
+    public class IdnQ : SpaIdnQuery { }
 
     /// <summary>The firmware field is "host:smu:...".</summary>
     public class IdnQR : SpaIdn
@@ -143,27 +137,22 @@ namespace Agilent.B1500.Instrumentation.Models.Ag415xC.Primitives
 
         public static UnitConfiguration CreateAg4155CMockUp(IControlUnitIO cuio)
         {
-            return MockUp(new Ag4155CMainFrame(cuio), "MPSMU", "MPSMU", "MPSMU", "MPSMU");
+            return MockUp<UnitConfiguration>(new Ag4155CMainFrame(cuio).Model, "MPSMU", "MPSMU", "MPSMU", "MPSMU");
         }
 
         public static UnitConfiguration CreateAg4156CMockUp(IControlUnitIO cuio)
         {
-            return MockUp(new Ag4156CMainFrame(cuio), "HRSMU", "HRSMU", "HRSMU", "HRSMU");
+            return MockUp<UnitConfiguration>(new Ag4156CMainFrame(cuio).Model, "HRSMU", "HRSMU", "HRSMU", "HRSMU");
         }
 
         public static UnitConfiguration CreateAg4155BMockUp(IControlUnitIO cuio)
         {
-            return MockUp(new Ag4155BMainFrame(cuio), "MPSMU", "MPSMU", "MPSMU", "MPSMU");
+            return MockUp<UnitConfiguration>(new Ag4155BMainFrame(cuio).Model, "MPSMU", "MPSMU", "MPSMU", "MPSMU");
         }
 
         public static UnitConfiguration CreateAg4156BMockUp(IControlUnitIO cuio)
         {
-            return MockUp(new Ag4156BMainFrame(cuio), "HRSMU", "HRSMU", "HRSMU", "HRSMU");
-        }
-
-        private static UnitConfiguration MockUp(IMainFrame mainFrame, params string[] modules)
-        {
-            return new UnitConfiguration { Model = mainFrame.Model, Slots = modules.Select(m => m + ",0").ToArray() };
+            return MockUp<UnitConfiguration>(new Ag4156BMainFrame(cuio).Model, "HRSMU", "HRSMU", "HRSMU", "HRSMU");
         }
     }
 
@@ -182,15 +171,10 @@ namespace Agilent.B1500.Instrumentation.Models.Ag415xC.Primitives
         }
     }
 
-    public class SetupContext : SpaSetupContext
+    public class SetupContext : SpaSetupContext<UnitConfiguration>
     {
         public SetupContext(UnitConfiguration unit, IControlUnitIO cuio, IMatrixSetupContext matrix)
-            : base((ISpaControlUnitIO)cuio, matrix)
-        {
-            Unit = unit;
-        }
-
-        public UnitConfiguration Unit { get; private set; }
+            : base(unit, (ISpaControlUnitIO)cuio, matrix) { }
     }
 
     public static class Setup
@@ -219,16 +203,9 @@ namespace Agilent.B1500.Instrumentation.Models.Ag415xC.Functions.ServiceInterfac
 
 namespace Agilent.B1500.Instrumentation.Models.Ag415xC.Functions
 {
-    public class Calibration : SpaF.SpaFunction, SpaF.ICalibration, SpaSI.ICalibration
+    public class Calibration : SpaF.SpaZeroCancelUser<SmuZeroCancel>, SpaF.ICalibration, SpaSI.ICalibration
     {
         public Calibration(SetupContext context) : base(context) { }
-
-        public SmuZeroCancel SmuZeroCancel { get; private set; }
-
-        public void Associate(SmuZeroCancel zero)
-        {
-            SmuZeroCancel = zero;
-        }
     }
 
     public class UnitDiagnosis : SpaF.SpaFunction, IUnitDiagnosis
@@ -236,14 +213,9 @@ namespace Agilent.B1500.Instrumentation.Models.Ag415xC.Functions
         public UnitDiagnosis(SetupContext context) : base(context) { }
     }
 
-    public class PortControl : SpaF.SpaFunction, SpaF.IPortControl
+    public class PortControl : SpaF.SpaPortControl
     {
         public PortControl(SetupContext context) : base(context) { }
-
-        public void Idle()
-        {
-            WriteOnline("CL");
-        }
     }
 
     public class SmuZeroCancel : SpaF.SpaFunction, SpaF.ISmuZeroCancel
@@ -251,15 +223,7 @@ namespace Agilent.B1500.Instrumentation.Models.Ag415xC.Functions
         public SmuZeroCancel(SetupContext context) : base(context) { }
     }
 
-    public class StandbyChannelControl : SpaF.IStandbyChannelControl, SpaSI.IStandbyChannelControl
-    {
-        public Calibration Calibration { get; private set; }
-
-        public void SetCalibration(Calibration calibration)
-        {
-            Calibration = calibration;
-        }
-    }
+    public class StandbyChannelControl : SpaF.SpaStandbyChannelControl<Calibration> { }
 
     public static class StandbyChannelManager
     {

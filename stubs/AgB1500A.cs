@@ -19,13 +19,7 @@ using SpaSI = Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterfac
 
 namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics
 {
-    public class IdnQ
-    {
-        public string ToCommandString()
-        {
-            return "*IDN?";
-        }
-    }
+    public class IdnQ : SpaIdnQuery { }
 
     public class IdnQR : SpaIdn
     {
@@ -147,27 +141,22 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
         public static UnitConfiguration MockUpB1500A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "B1511B", "B1511B", "B1517A", "B1520A", "B1525A");
+            return MockUp<UnitConfiguration>(model, "B1511B", "B1511B", "B1517A", "B1520A", "B1525A");
         }
 
         public static UnitConfiguration MockUpB1505A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "B1510A", "B1512A", "B1513B", "B1511B");
+            return MockUp<UnitConfiguration>(model, "B1510A", "B1512A", "B1513B", "B1511B");
         }
 
         public static UnitConfiguration MockUpB1506A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "B1512A", "B1513C", "B1514A", "B1520A");
+            return MockUp<UnitConfiguration>(model, "B1512A", "B1513C", "B1514A", "B1520A");
         }
 
         public static UnitConfiguration MockUpB1507A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "B1513C", "B1514A", "B1514A");
-        }
-
-        private static UnitConfiguration MockUp(string model, params string[] modules)
-        {
-            return new UnitConfiguration { Model = model, Slots = modules.Select(m => m + ",0").ToArray() };
+            return MockUp<UnitConfiguration>(model, "B1513C", "B1514A", "B1514A");
         }
     }
 
@@ -201,15 +190,10 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
         }
     }
 
-    public class SetupContext : SpaSetupContext
+    public class SetupContext : SpaSetupContext<UnitConfiguration>
     {
         public SetupContext(UnitConfiguration unit, IControlUnitIO cuio, IMatrixSetupContext matrix)
-            : base((ISpaControlUnitIO)cuio, matrix)
-        {
-            Unit = unit;
-        }
-
-        public UnitConfiguration Unit { get; private set; }
+            : base(unit, (ISpaControlUnitIO)cuio, matrix) { }
     }
 
     public static class Setup
@@ -281,45 +265,24 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions.ServiceInterfa
 
 namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 {
-    public class MainFrameDiagnosis : IMainFrameDiagnosis, IDisposable
+    public class MainFrameDiagnosis : SpaF.SpaMainFrameDiagnosis<IControlUnitIO>, IMainFrameDiagnosis
     {
-        public MainFrameDiagnosis(IControlUnitIO cuio)
-        {
-            Cuio = cuio;
-        }
-
-        public IControlUnitIO Cuio { get; private set; }
-
-        public void Dispose() { }
+        public MainFrameDiagnosis(IControlUnitIO cuio) : base(cuio) { }
     }
 
-    public class UnitDiagnosis : SpaF.SpaFunction, IUnitDiagnosis
+    public class UnitDiagnosis : SpaF.SpaZeroCancelUser<SmuZeroCancel>, IUnitDiagnosis
     {
         public UnitDiagnosis(SetupContext context) : base(context) { }
-
-        public SmuZeroCancel SmuZeroCancel { get; private set; }
 
         public void QueryLastResults()
         {
             AssertOnline();
         }
-
-        public void Associate(SmuZeroCancel zero)
-        {
-            SmuZeroCancel = zero;
-        }
     }
 
-    public class Calibration : SpaF.SpaFunction, SpaF.ICalibration, SpaSI.ICalibration
+    public class Calibration : SpaF.SpaZeroCancelUser<SmuZeroCancel>, SpaF.ICalibration, SpaSI.ICalibration
     {
         public Calibration(SetupContext context) : base(context) { }
-
-        public SmuZeroCancel SmuZeroCancel { get; private set; }
-
-        public void Associate(SmuZeroCancel zero)
-        {
-            SmuZeroCancel = zero;
-        }
     }
 
     public class SmuZeroCancel : SpaF.SpaFunction, SpaF.ISmuZeroCancel, SpaSI.ISmuZeroCancel
@@ -328,15 +291,14 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
     }
 
     /// <summary>Idle() writes CL to an online unit, then raises the static Idled event.</summary>
-    public class PortControl : SpaF.SpaFunction, SpaF.IPortControl
+    public class PortControl : SpaF.SpaPortControl
     {
         public PortControl(SetupContext context) : base(context) { }
 
         public static event EventHandler Idled;
 
-        public void Idle()
+        protected override void OnIdled()
         {
-            WriteOnline("CL");
             var idled = Idled;
             if (idled != null) idled(this, EventArgs.Empty);
         }
@@ -347,15 +309,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
         public SmuOutputSettingLimitsControl(SetupContext context) : base(context) { }
     }
 
-    public class StandbyChannelControl : SpaF.IStandbyChannelControl, SpaSI.IStandbyChannelControl
-    {
-        public Calibration Calibration { get; private set; }
-
-        public void SetCalibration(Calibration calibration)
-        {
-            Calibration = calibration;
-        }
-    }
+    public class StandbyChannelControl : SpaF.SpaStandbyChannelControl<Calibration> { }
 
     public class AsuMounting : IAsuMounting { }
 
@@ -470,9 +424,9 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 
         private class DeviceCapacitanceSelectorControl : IDeviceCapacitanceSelectorControl
         {
-            private bool defaultPathEnabled;
+            public bool DefaultPathEnabled { get; private set; }
 
-            public void SetDefaultPathEnabled(bool enabled) { defaultPathEnabled = enabled; }
+            public void SetDefaultPathEnabled(bool enabled) { DefaultPathEnabled = enabled; }
             public void SetDefaultPath(object sender, EventArgs e) { }
         }
     }

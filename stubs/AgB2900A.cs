@@ -25,13 +25,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB2900A.Intrinsics
         public enum Frequencies { _50Hz = 50, _60Hz = 60 }
     }
 
-    public class IdnQ
-    {
-        public string ToCommandString()
-        {
-            return "*IDN?";
-        }
-    }
+    public class IdnQ : SpaIdnQuery { }
 
     public class IdnQR : SpaIdn
     {
@@ -204,16 +198,14 @@ namespace Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives
         }
     }
 
-    public class SetupContext : SpaSetupContext
+    public class SetupContext : SpaSetupContext<UnitConfiguration>
     {
         public SetupContext(UnitConfiguration unit, ControlUnitIOCollection cuios, IMatrixSetupContext matrix)
-            : base((ISpaControlUnitIO)cuios[0], matrix)
+            : base(unit, (ISpaControlUnitIO)cuios[0], matrix)
         {
-            Unit = unit;
             Cuios = cuios;
         }
 
-        public UnitConfiguration Unit { get; private set; }
         public ControlUnitIOCollection Cuios { get; private set; }
     }
 
@@ -264,14 +256,9 @@ namespace Agilent.B1500.Instrumentation.Models.AgB2900A.Functions
         public Calibration(SetupContext context) : base(context) { }
     }
 
-    public class PortControl : SpaF.SpaFunction, SpaF.IPortControl
+    public class PortControl : SpaF.SpaPortControl
     {
         public PortControl(SetupContext context) : base(context) { }
-
-        public void Idle()
-        {
-            WriteOnline("CL");
-        }
     }
 
     public class SmuZeroCancel : SpaF.SpaFunction, SpaF.ISmuZeroCancel
@@ -279,15 +266,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB2900A.Functions
         public SmuZeroCancel(SetupContext context) : base(context) { }
     }
 
-    public class StandbyChannelControl : SpaF.IStandbyChannelControl, SpaSI.IStandbyChannelControl
-    {
-        public Calibration Calibration { get; private set; }
-
-        public void SetCalibration(Calibration calibration)
-        {
-            Calibration = calibration;
-        }
-    }
+    public class StandbyChannelControl : SpaF.SpaStandbyChannelControl<Calibration> { }
 
     public static class StandbyChannelManager
     {

@@ -19,13 +19,7 @@ using SpaSI = Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterfac
 
 namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Intrinsics
 {
-    public class IdnQ
-    {
-        public string ToCommandString()
-        {
-            return "*IDN?";
-        }
-    }
+    public class IdnQ : SpaIdnQuery { }
 
     public class IdnQR : SpaIdn
     {
@@ -114,27 +108,22 @@ namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Primitives
 
         public static UnitConfiguration MockUpE5260A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "E5290A", "E5291A", "E5291A");
+            return MockUp<UnitConfiguration>(model, "E5290A", "E5291A", "E5291A");
         }
 
         public static UnitConfiguration MockUpE5262A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "E5291A", "E5291A");
+            return MockUp<UnitConfiguration>(model, "E5291A", "E5291A");
         }
 
         public static UnitConfiguration MockUpE5263A(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "E5290A", "E5291A");
+            return MockUp<UnitConfiguration>(model, "E5290A", "E5291A");
         }
 
         public static UnitConfiguration MockUpE5270B(IControlUnitIO cuio, string model)
         {
-            return MockUp(model, "E5287A", "E5281B", "E5281B", "E5280B");
-        }
-
-        private static UnitConfiguration MockUp(string model, params string[] modules)
-        {
-            return new UnitConfiguration { Model = model, Slots = modules.Select(m => m + ",0").ToArray() };
+            return MockUp<UnitConfiguration>(model, "E5287A", "E5281B", "E5281B", "E5280B");
         }
     }
 
@@ -158,15 +147,10 @@ namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Primitives
         }
     }
 
-    public class SetupContext : SpaSetupContext
+    public class SetupContext : SpaSetupContext<UnitConfiguration>
     {
         public SetupContext(UnitConfiguration unit, IControlUnitIO cuio, IMatrixSetupContext matrix)
-            : base((ISpaControlUnitIO)cuio, matrix)
-        {
-            Unit = unit;
-        }
-
-        public UnitConfiguration Unit { get; private set; }
+            : base(unit, (ISpaControlUnitIO)cuio, matrix) { }
     }
 
     public static class Setup
@@ -204,45 +188,24 @@ namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Functions.ServiceInterfa
 
 namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Functions
 {
-    public class MainFrameDiagnosis : IMainFrameDiagnosis, IDisposable
+    public class MainFrameDiagnosis : SpaF.SpaMainFrameDiagnosis<IControlUnitIO>, IMainFrameDiagnosis
     {
-        public MainFrameDiagnosis(IControlUnitIO cuio)
-        {
-            Cuio = cuio;
-        }
-
-        public IControlUnitIO Cuio { get; private set; }
-
-        public void Dispose() { }
+        public MainFrameDiagnosis(IControlUnitIO cuio) : base(cuio) { }
     }
 
-    public class UnitDiagnosis : SpaF.SpaFunction, IUnitDiagnosis
+    public class UnitDiagnosis : SpaF.SpaZeroCancelUser<SmuZeroCancel>, IUnitDiagnosis
     {
         public UnitDiagnosis(SetupContext context) : base(context) { }
-
-        public SmuZeroCancel SmuZeroCancel { get; private set; }
 
         public void QueryLastResults()
         {
             AssertOnline();
         }
-
-        public void Associate(SmuZeroCancel zero)
-        {
-            SmuZeroCancel = zero;
-        }
     }
 
-    public class Calibration : SpaF.SpaFunction, SpaF.ICalibration, SpaSI.ICalibration
+    public class Calibration : SpaF.SpaZeroCancelUser<SmuZeroCancel>, SpaF.ICalibration, SpaSI.ICalibration
     {
         public Calibration(SetupContext context) : base(context) { }
-
-        public SmuZeroCancel SmuZeroCancel { get; private set; }
-
-        public void Associate(SmuZeroCancel zero)
-        {
-            SmuZeroCancel = zero;
-        }
     }
 
     public class SmuZeroCancel : SpaF.SpaFunction, SpaF.ISmuZeroCancel, SpaSI.ISmuZeroCancel
@@ -250,25 +213,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Functions
         public SmuZeroCancel(SetupContext context) : base(context) { }
     }
 
-    public class PortControl : SpaF.SpaFunction, SpaF.IPortControl
+    public class PortControl : SpaF.SpaPortControl
     {
         public PortControl(SetupContext context) : base(context) { }
-
-        public void Idle()
-        {
-            WriteOnline("CL");
-        }
     }
 
-    public class StandbyChannelControl : SpaF.IStandbyChannelControl, SpaSI.IStandbyChannelControl
-    {
-        public Calibration Calibration { get; private set; }
-
-        public void SetCalibration(Calibration calibration)
-        {
-            Calibration = calibration;
-        }
-    }
+    public class StandbyChannelControl : SpaF.SpaStandbyChannelControl<Calibration> { }
 
     public class AsuMounting : IAsuMounting { }
 

@@ -306,15 +306,17 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
         public void Close() { }
     }
 
-    /// <summary>Shared by the families' SetupContext.</summary>
-    public abstract class SpaSetupContext : ISetupContext
+    /// <summary>Shared by the families' SetupContext: the unit, its control unit and the matrix.</summary>
+    public abstract class SpaSetupContext<TUnit> : ISetupContext
     {
-        protected SpaSetupContext(ISpaControlUnitIO cuio, IMatrixSetupContext matrix)
+        protected SpaSetupContext(TUnit unit, ISpaControlUnitIO cuio, IMatrixSetupContext matrix)
         {
+            Unit = unit;
             Cuio = cuio;
             Matrix = matrix;
         }
 
+        public TUnit Unit { get; private set; }
         public ISpaControlUnitIO Cuio { get; private set; }
         public IMatrixSetupContext Matrix { get; private set; }
         public bool Built { get; private set; }
@@ -361,6 +363,12 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
             if (online == null) return;
             if (withModel) Model = online.QueryList("*IDN?", ",")[1].Trim();
             Slots = online.QueryList("UNT?", ";").Select(s => s.Trim()).ToArray();
+        }
+
+        /// <summary>A built-in layout: the main frame model and one module a slot.</summary>
+        protected static T MockUp<T>(string model, params string[] modules) where T : SpaUnitConfiguration, new()
+        {
+            return new T { Model = model, Slots = modules.Select(m => m + ",0").ToArray() };
         }
 
         /// <summary>A copy of these slots under another main frame model.</summary>
@@ -437,6 +445,57 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
             Subordinates.AssertOnline(Context);
         }
     }
+
+    /// <summary>Shared by the families' Calibration and UnitDiagnosis: the zero-cancel function associated with them.</summary>
+    public abstract class SpaZeroCancelUser<TZeroCancel> : SpaFunction
+    {
+        protected SpaZeroCancelUser(ISetupContext context) : base(context) { }
+
+        public TZeroCancel SmuZeroCancel { get; private set; }
+
+        public void Associate(TZeroCancel zero)
+        {
+            SmuZeroCancel = zero;
+        }
+    }
+
+    /// <summary>Shared by the families' PortControl: Idle() writes CL to an online unit.</summary>
+    public abstract class SpaPortControl : SpaFunction, IPortControl
+    {
+        protected SpaPortControl(ISetupContext context) : base(context) { }
+
+        public void Idle()
+        {
+            WriteOnline("CL");
+            OnIdled();
+        }
+
+        protected virtual void OnIdled() { }
+    }
+
+    /// <summary>Shared by the families' StandbyChannelControl: the calibration it is given.</summary>
+    public abstract class SpaStandbyChannelControl<TCalibration> : IStandbyChannelControl, ServiceInterface.IStandbyChannelControl
+    {
+        public TCalibration Calibration { get; private set; }
+
+        public void SetCalibration(TCalibration calibration)
+        {
+            Calibration = calibration;
+        }
+    }
+
+    /// <summary>Shared by the families' MainFrameDiagnosis: the control unit it diagnoses.</summary>
+    public abstract class SpaMainFrameDiagnosis<TCuio> : IDisposable
+    {
+        protected SpaMainFrameDiagnosis(TCuio cuio)
+        {
+            Cuio = cuio;
+        }
+
+        public TCuio Cuio { get; private set; }
+
+        public void Dispose() { }
+    }
 }
 
 namespace Agilent.B1500.Instrumentation.Models.Spa.Intrinsics
@@ -507,6 +566,15 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Intrinsics
                 if (result != 0) return result;
             }
             return left.Length.CompareTo(right.Length);
+        }
+    }
+
+    /// <summary>Shared by the families' IdnQ: the identity query.</summary>
+    public abstract class SpaIdnQuery
+    {
+        public string ToCommandString()
+        {
+            return "*IDN?";
         }
     }
 
