@@ -223,8 +223,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Functions
         private Func<IResourceDescriptorSet> query;
 
         public IResourceDescriptorSet Resources { get; private set; }
-        public IBusConfiguration Bus { get; private set; }
-        public ConfigDirectory Directory { get; private set; }
 
         public void SetQueryResourceSet(Func<IResourceDescriptorSet> query)
         {
@@ -233,13 +231,11 @@ namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Functions
 
         public void Configure(IBusConfiguration bus, ConfigDirectory directory)
         {
-            Bus = bus;
             Mockup(directory);
         }
 
         public void Mockup(ConfigDirectory directory)
         {
-            Directory = directory;
             Resources = query == null ? new ResourceDescriptorSet() : query();
         }
     }
@@ -319,12 +315,8 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
         public TUnit Unit { get; private set; }
         public ISpaControlUnitIO Cuio { get; private set; }
         public IMatrixSetupContext Matrix { get; private set; }
-        public bool Built { get; private set; }
 
-        public void BuildProc()
-        {
-            Built = true;
-        }
+        public void BuildProc() { }
     }
 
     /// <summary>
@@ -426,12 +418,8 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
         }
 
         public ISetupContext Context { get; private set; }
-        public bool Disposed { get; private set; }
 
-        public void Dispose()
-        {
-            Disposed = true;
-        }
+        public void Dispose() { }
 
         /// <summary>Writes a command to the unit when it is online; offline there is nothing to do.</summary>
         protected void WriteOnline(string command)
