@@ -575,6 +575,10 @@ namespace Agilent.B1500.Instrumentation.Configuration
             }
 
             this.calibration = CreateCalibration();
+
+            // The zero-cancel module is created again on its next read, from the new context and
+            // associated with the new calibration.
+            this.smuZeroCancel = null;
         }
 
 
@@ -582,8 +586,9 @@ namespace Agilent.B1500.Instrumentation.Configuration
         CreateCuio( Ag415xCControlUnitIOCreator creator )
         {
             // Takes the line frequency from the instrument, so a later mock-up starts from the
-            // last live value.
+            // last live value. The cuio held until now, which the new one replaces, is closed.
             ControlUnitIO cuio = creator.Create( this.bus );
+            if (null != this.cuio) { this.cuio.Close(); }
 
             // Substitutes line frequency configuration to the previous state.
             this.lineFrequency = cuio.LineFrequency;
@@ -594,7 +599,9 @@ namespace Agilent.B1500.Instrumentation.Configuration
         private NullControlUnitIO
         CreateNullCuio()
         {
-            // Carries the stored line frequency into the offline unit.
+            // Carries the stored line frequency into the offline unit. The cuio held until now,
+            // which the null one replaces, is closed.
+            if (null != this.cuio) { this.cuio.Close(); }
             var cuio = new NullControlUnitIO();
             cuio.LineFrequency = this.lineFrequency;
             return cuio;

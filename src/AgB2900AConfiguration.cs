@@ -186,6 +186,9 @@ namespace Agilent.B1500.Instrumentation.Configuration
 		{
 			lock(this)
 			{
+				// The IOs held until now, which the new one replaces, are closed.
+				foreach (Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.IControlUnitIO cuio in this.cuios)
+					cuio.Close();
 				this.cuios.Clear();
 				this.cuios.Add(this.CreateCuio(creator));
 				// Clearing first means index 0 is always the mainframe IO. Both the mainframe and
@@ -221,6 +224,9 @@ namespace Agilent.B1500.Instrumentation.Configuration
 		{
 			lock(this)
 			{
+				// The IOs held until now, which the null one replaces, are closed.
+				foreach (Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.IControlUnitIO cuio in this.cuios)
+					cuio.Close();
 				this.cuios.Clear();
 				this.cuios.Add(this.CreateNullCuio());
 				// The null IO takes the current lineFrequency, so a mock-up keeps the frequency of
@@ -315,6 +321,9 @@ namespace Agilent.B1500.Instrumentation.Configuration
 			// calibration
 			if (this.calibration!=null) this.calibration.Dispose();
 			this.calibration=this.CreateCalibration();
+
+			// zero cancel: created again on its next read, from the new context
+			this.smuZeroCancel=null;
 		}
 
 		private Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.ControlUnitIO CreateCuio(Agilent.B1500.Instrumentation.Configuration.AgB2900AControlUnitIOCreator creator)

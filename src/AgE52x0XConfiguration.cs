@@ -311,8 +311,8 @@ namespace Agilent.B1500.Instrumentation.Configuration
 		/// </summary>
 		private void ConfigureSubordinates ()
 		{
-			// (1) CONTROL UNIT IO
-			Primitives.IControlUnitIO cuio = (this.cuio != null) ? this.cuio : (this.cuio = this.CreateCuio());
+			// (1) CONTROL UNIT IO: a new one, through the creator given
+			Primitives.IControlUnitIO cuio = this.cuio = this.CreateCuio();
 
 			// (2) UNIT CONFIGURATION
 			this.CreateCommonFile(this.unit = new Primitives.UnitConfiguration(cuio));
@@ -348,6 +348,10 @@ namespace Agilent.B1500.Instrumentation.Configuration
 			// (7) CALIBRATION
 			if (this.calibration != null) this.calibration.Dispose();
 			this.calibration = this.CreateCalibration();
+
+			// (8) ZERO CANCEL: created again on its next read, from the new context and linked to
+			// the new diagnosis and calibration
+			this.smuZeroCancel = null;
 		}
 
 
@@ -466,16 +470,27 @@ namespace Agilent.B1500.Instrumentation.Configuration
 		}
 
 
+		/// <summary>
+		/// Before Configure has given a creator, connects to the GPIB address that the bus keeps from
+		/// the last configuration. The IO held until now, which the new one replaces, is closed.
+		/// </summary>
 		private Primitives.ControlUnitIO CreateCuio ()
 		{
-			Primitives.ControlUnitIO cuio = this.cuioCreator.Create(this.bus);
+			AgE52x0XControlUnitIOCreator creator = this.cuioCreator ?? new AgE52x0XControlUnitIOCreator(
+				this.bus.Gpib.GpibInterface.Name + "::" + this.bus.Gpib.AgilentB1500Address);
+			Primitives.ControlUnitIO cuio = creator.Create(this.bus);
+			if (this.cuio != null) this.cuio.Close();
 			// Keeps the frequency read from hardware so later offline mock-ups use the same value.
 			this.lineFrequency = cuio.LineFrequency; 
 			return cuio;
 		}
 
+		/// <summary>
+		/// The IO held until now, which the null IO replaces, is closed.
+		/// </summary>
 		private Primitives.NullControlUnitIO CreateNullCuio ()
 		{
+			if (this.cuio != null) this.cuio.Close();
 			Primitives.NullControlUnitIO cuio = new Primitives.NullControlUnitIO();
 			cuio.LineFrequency = this.lineFrequency; 
 			return cuio;

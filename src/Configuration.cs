@@ -540,6 +540,10 @@ namespace Agilent.B1500.Instrumentation.Configuration
 
 			if (this.calibration != null) this.calibration.Dispose();
 			this.calibration = this.CreateCalibration();
+
+			// SmuZeroCancel is created again on its next read, from the new context and linked to
+			// the new diagnosis and calibration.
+			this.smuZeroCancel = null;
 		}
 		#endregion
 
@@ -716,11 +720,13 @@ namespace Agilent.B1500.Instrumentation.Configuration
 
 		/// <summary>
 		/// The mock IO reuses the line frequency last read from hardware, or the 50 Hz default, so
-		/// mock-up timing matches the last real unit.
+		/// mock-up timing matches the last real unit. The IO held until now, which the null IO
+		/// replaces, is closed.
 		/// </summary>
 		private NullControlUnitIO
 		CreateNullCuio()
 		{
+			if (this.cuio != null) this.cuio.Close();
 			// 保持しているライン周波数情報を復帰させる
 			NullControlUnitIO cuio = new NullControlUnitIO();
 			cuio.LineFrequency = this.lineFrequency;

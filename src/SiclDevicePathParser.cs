@@ -27,7 +27,8 @@ namespace Agilent.B1500.Instrumentation.Configuration
             {
                 q = devicepath.LastIndexOf("::");
             }
-			if (p != -1)
+			// With a session keyword but a single "::", the address is missing: false.
+			if (p != -1 && q != p)
 			{
 				try
 				{
@@ -73,7 +74,8 @@ namespace Agilent.B1500.Instrumentation.Configuration
             {
                 q = devicepath.LastIndexOf("::");
             }
-            if (p != -1)
+            // With a session keyword but a single "::", the parameter is missing: false.
+            if (p != -1 && q != p)
             {
                 interfaceName = devicepath.Substring(0, p);
                 if (q == -1)

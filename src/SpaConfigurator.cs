@@ -52,17 +52,17 @@ namespace Agilent.B1500.Instrumentation.Configuration {
 
         public SpaConfiguration Configuration {
             get {
+                // Waits for a running background query before taking the mutex: the query thread
+                // holds it while polling, so waiting with the mutex held would block both threads.
+                if (query != null && query.IsAlive) {
+                    try { 
+                        query.Join();
+                    } catch (ThreadStateException) { }
+                }
+
                 mutex.WaitOne();
 
                 try {
-                    // Waits for a running background query. The query thread takes the same mutex,
-                    // and Mutex is re-entrant only for its owning thread, so this works only
-                    // because the query thread already owns the mutex or has not taken it yet.
-                    if (query != null && query.IsAlive) {
-                        try { 
-                            query.Join();
-                        } catch (ThreadStateException) { }
-                    }
                     // Rethrows the stored failure on every read until the next query clears it.
                     if (queryException != null) {
                         throw queryException;
@@ -159,6 +159,8 @@ namespace Agilent.B1500.Instrumentation.Configuration {
             mutex.WaitOne();
 
             try {
+                // The configuration that the mock-up replaces is disposed first.
+                NullifyConfiguration();
                 MockUpConfiguration();
             } finally {
                 mutex.ReleaseMutex();
@@ -167,16 +169,21 @@ namespace Agilent.B1500.Instrumentation.Configuration {
         
         /// <summary>
         /// Runs a query on the caller's thread with the given timeout. It does not wait: if another
-        /// operation holds the mutex, it returns false right away.
+        /// operation holds the mutex, it returns false right away. An aborted query returns false.
         /// </summary>
         public bool Query(TimeSpan timeout) {
             if (mutex.WaitOne(0, false)) {
                 try {
                     queryException = null;
-                    // If the query was aborted, QueryConfiguration returns null and this call
-                    // throws. The catch then discards the configuration as it would for any other
-                    // failure.
-                    QueryConfiguration(timeout).Save();
+                    // An abort asked while no query ran is not carried into this one.
+                    aborting = false;
+                    // If the query was aborted, QueryConfiguration returns null. The configuration
+                    // is then discarded as it would be for any other failure, without an error.
+                    if (QueryConfiguration(timeout) == null) {
+                        NullifyConfiguration();
+                        return false;
+                    }
+                    GetConfiguration().Save();
                     Log(QueryCompletion.NlsMessage);
 
                     return true;
@@ -223,7 +230,9 @@ namespace Agilent.B1500.Instrumentation.Configuration {
 
                 GetConfiguration().Save();
                 Log(QueryCompletion.NlsMessage);
-            } catch {
+            } catch (Exception e) {
+                // A failure to recall or save is stored too, so the getter reports it.
+                queryException = e;
             } finally {
                 mutex.ReleaseMutex();
             }
@@ -234,6 +243,8 @@ namespace Agilent.B1500.Instrumentation.Configuration {
             // ignored, and so is a new GPIB address given during that time.
             if (query != null && query.IsAlive) return;
 
+            // An abort asked while no query ran is not carried into this one.
+            aborting = false;
             query = new Thread(QueryConfiguration);
             // The query thread is MTA and a background thread, so it never keeps the process
             // alive.
@@ -243,11 +254,13 @@ namespace Agilent.B1500.Instrumentation.Configuration {
         }
 
         /// <summary>
-        /// Recalls the stored configuration first so PollConfiguration has a non-null object to
-        /// fill in. Polls every 2 s until it succeeds, the timeout passes or AbortQuery is called.
-        /// With the 5-minute background timeout that is up to about 150 attempts.
+        /// Disposes the current configuration, then recalls the stored one so PollConfiguration has
+        /// a non-null object to fill in. Polls every 2 s until it succeeds, the timeout passes or
+        /// AbortQuery is called. With the 5-minute background timeout that is up to about 150
+        /// attempts.
         /// </summary>
         private SpaConfiguration QueryConfiguration(TimeSpan timeout) {
+            NullifyConfiguration();
             RecallConfiguration();
 
             DateTime begin = DateTime.Now;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Agilent.B1500.Instrumentation.Configuration.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Ag415xC.Intrinsics;
+using Agilent.B1500.Instrumentation.Models.Ag415xC.Primitives;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 using Xunit;
 
@@ -83,6 +84,17 @@ namespace Agilent.B1500.Instrumentation.Configuration.Tests
 				config = (Ag415xCConfiguration)ConfigurationManager.Configuration;
 				Assert.Equal(new[] { "SMU HRSMU (slot 1)", "SMU MPSMU (slot 2)" }, Smus(config));
 				Assert.Equal(SystLfr.Frequencies.FreqAC60Hz, config.LineFrequencyIO);
+
+				// Configured again, it gives the zero cancel of the new setup, in the new calibration.
+				using (var direct = new Ag415xCConfiguration())
+				{
+					var creator = new Ag415xCControlUnitIOCreator("GPIB0::17");
+					direct.Configure_Ag4156C(creator);
+					Assert.NotNull(direct.SmuZeroCancel);
+					direct.Configure_Ag4156C(creator);
+					Assert.Same(direct.SmuZeroCancel, direct.Calibration.SmuZeroCancel);
+					Assert.Same(Setup.GlobalContext, direct.SmuZeroCancel.Context);
+				}
 			}
 		}
 

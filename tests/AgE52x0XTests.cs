@@ -5,6 +5,7 @@ using System.Linq;
 using Agilent.B1500.Instrumentation.Configuration.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.AgB220xA.Functions;
 using Agilent.B1500.Instrumentation.Models.AgE5270B.Intrinsics.XxLfq;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Xunit;
 
 namespace Agilent.B1500.Instrumentation.Configuration.Tests
@@ -63,9 +64,9 @@ namespace Agilent.B1500.Instrumentation.Configuration.Tests
 		{
 			using (var sandbox = new Sandbox())
 			{
-				sandbox.Instruments("[GPIB0,17]", "*IDN?=Agilent Technologies,E5270B,0,B.01.10",
+				sandbox.Instruments("[GPIB0,19]", "*IDN?=Agilent Technologies,E5270B,0,B.01.10",
 					"UNT?=E5287A,0;E5281B,0;0,0;E5280B,0", "LFR?=60");
-				ConfigurationManager.ConfigureGpib("GPIB0::17", "E5270B");
+				ConfigurationManager.ConfigureGpib("GPIB0::19", "E5270B");
 				Sandbox.WaitWhileQuerying();
 
 				var config = (AgE52x0XConfiguration)ConfigurationManager.Configuration;
@@ -75,10 +76,24 @@ namespace Agilent.B1500.Instrumentation.Configuration.Tests
 				Assert.Equal(new[] { "SMU E5287A (slot 1)", "SMU E5281B (slot 2)", "SMU E5280B (slot 4)", "GNDU GNDU (slot 0)" }, Resources());
 				Assert.Contains("<string>E5280B,0</string>", File.ReadAllText(sandbox.Offline("common", "UnitConfigE5270B.xml")));
 				Assert.Equal("E5270B B.01.10", File.ReadAllText(sandbox.Common("mainframe.txt")));
-				Assert.Equal("GPIB0::17::INSTR", File.ReadAllText(sandbox.Common("visa.txt")));
+				Assert.Equal("GPIB0::19::INSTR", File.ReadAllText(sandbox.Common("visa.txt")));
 				Assert.Contains("<LineFrequencyIO>Hz60</LineFrequencyIO>",
 					File.ReadAllText(sandbox.Common(typeof(AgE52x0XConfiguration).FullName + ".xml")));
 				Assert.Contains(QueryCompletion.NlsMessage.Key, sandbox.Log);
+
+				// Recalled, it diagnoses the main frame at the saved address.
+				ConfigurationManager.Reset();
+				var recalled = (AgE52x0XConfiguration)ConfigurationManager.Configuration;
+				Assert.Equal("GPIB0,19", ((SpaControlUnitIO)recalled.MainFrameDiagnosis.Cuio).IO.Address);
+
+				// Mocked up, then configured, it reads the instrument through the creator given.
+				using (var direct = new AgE52x0XConfiguration())
+				{
+					direct.MockUpE5270B();
+					direct.Configure(new AgE52x0XControlUnitIOCreator("GPIB0::19"));
+					Assert.Equal(SpaModel.E5270B, direct.QuerySpaModel());
+					Assert.Equal(new[] { "E5287A,0", "E5281B,0", "0,0", "E5280B,0" }, direct.UnitConfigurationIO.Slots);
+				}
 			}
 		}
 

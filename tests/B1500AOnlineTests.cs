@@ -40,6 +40,20 @@ namespace Agilent.B1500.Instrumentation.Configuration.Tests
 
 				ConfigurationManager.MockUp("B1500A");
 				Assert.Equal(Slots, Current.UnitConfigurationIO.Slots);
+
+				// Read at once, the configuration waits for the query instead of for ever (the first
+				// read of a run seldom wins the race to the configurator, later ones mostly do).
+				for (int i = 0; i < 3; ++i)
+				{
+					using (var configurator = new AgB1500AConfigurator())
+					{
+						SpaConfiguration read = null;
+						var reader = new Thread(() => { configurator.ConfigureGpib("GPIB0::17"); read = configurator.Configuration; }) { IsBackground = true };
+						reader.Start();
+						Assert.True(reader.Join(TimeSpan.FromSeconds(10)), "deadlock");
+						Assert.Equal(Slots, ((Configuration)read).UnitConfigurationIO.Slots);
+					}
+				}
 			}
 		}
 
