@@ -65,27 +65,25 @@ namespace Agilent.B1500.Instrumentation.Configuration
         private IDeviceIO CreateGpibE52x0(BusConfiguration bus)
         {
             string interfaceCardName;
-            string board;
             string address;
-            if (!SiclDevicePathParser.Parse(this.devicePath, out interfaceCardName, out board, out address))
+            string sessionType;
+            if (!SiclDevicePathParser.Parse(this.devicePath, out interfaceCardName, out address, out sessionType))
             {
                 throw new InvalidGpibDeviceNameException(this.devicePath);
             }
             // The bus's existing interface values are read before GpibInterface is replaced on the
             // next lines.
-            string str = bus.Gpib.GpibInterface.RetrieveSiclName();
-            string siclAddress = bus.Gpib.GpibInterface.RetriveSiclAddress(interfaceCardName, board, address
-                );
+            string siclInterfaceName = bus.Gpib.GpibInterface.RetrieveSiclName();
+            string siclAddress = bus.Gpib.GpibInterface.RetriveSiclAddress(interfaceCardName, address, sessionType);
             bus.Gpib.GpibInterface.InterfaceCardName();
             bus.Gpib.GpibInterface = new GpibInterface(interfaceCardName);
             // When no name is retrieved, the card name parsed from the device path is used
             // instead.
-            GpibSiclWrapper gpibSiclWrapper = new GpibSiclWrapper(str ?? interfaceCardName, int.Parse(board), 
+            GpibSiclWrapper gpibSiclWrapper = new GpibSiclWrapper(siclInterfaceName ?? interfaceCardName, int.Parse(address), 
                 siclAddress);
-            // Throws FormatException if the board part of the path is not an integer.
-            bus.Gpib.AgilentB1500Address = int.Parse(board);
-            SpaVisaResourceNameWriter spaVisaResourceNameWriter = new SpaVisaResourceNameWriter();
-            spaVisaResourceNameWriter.Write(interfaceCardName, board, address);
+            // Throws FormatException if the address part of the path is not an integer.
+            bus.Gpib.AgilentB1500Address = int.Parse(address);
+            new SpaVisaResourceNameWriter().Write(interfaceCardName, address, sessionType);
             return gpibSiclWrapper;
         }
 
@@ -95,7 +93,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
             string listSeparator = io.ListSeparator;
             try
             {
-                io.Write((new IdnQ()).ToCommandString());
+                io.Write(new IdnQ().ToCommandString());
                 // The identity reply is comma separated; the caller's separator is restored in the
                 // finally block, even when reading fails.
                 io.ListSeparator = ','.ToString();
@@ -106,8 +104,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
                 io.ListSeparator = listSeparator;
             }
             MainFrameModelName mainFrameModelName = new MainFrameModelName(idnQR.Model);
-            bool flag = mainFrameModelName.Validate();
-            if (!flag)
+            if (!mainFrameModelName.Validate())
             {
                 // Raised when the model in the identity reply fails validation; no revision is
                 // recorded in that case.
