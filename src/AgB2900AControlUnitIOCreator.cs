@@ -55,7 +55,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
             {
                 String sicl_name = bus.Usb488.Usb488Interface.RetrieveSiclName();
                 String sicl_address = bus.Usb488.Usb488Interface.RetriveSiclAddress(interface_card_name, _siclAddress.usbSerialDec2Hex(interface_no), final_portion);
-                String interface_name = bus.Usb488.Usb488Interface.InterfaceCardName();
+                bus.Usb488.Usb488Interface.InterfaceCardName();
                 // An empty address from the bus settings means none is configured, so one is built
                 // from the SICL name, or from the interface card name when that name is null.
                 if (sicl_address.Equals(String.Empty))
@@ -82,7 +82,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
                 {
                     sicl_address = bus.LanTcpip.LanInterface.RetriveSiclAddress(interface_card_name, interface_no, final_portion);
                 }
-                String interface_name = bus.LanTcpip.LanInterface.InterfaceCardName();
+                bus.LanTcpip.LanInterface.InterfaceCardName();
                 if (sicl_address.Equals(String.Empty))
                 {
                     int createstate = _siclAddress.CreateLanSiclAddress(sicl_name == null ? interface_card_name : sicl_name, interface_no, final_portion, out sicl_address);
@@ -100,7 +100,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
 
                 // The socket flag is true only when the final portion is exactly "SOCKET", with
                 // matching case.
-                deviceIO = new LanSiclWrapper(sicl_address, Boolean.Parse((final_portion.Equals("SOCKET")).ToString()));
+                deviceIO = new LanSiclWrapper(sicl_address, final_portion.Equals("SOCKET"));
                 bus.LanTcpip.LanInterface = new GpibInterface(interface_card_name);
             }
             else

@@ -45,9 +45,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
 
 		private IDeviceIO CreateDeviceIO(BusConfiguration bus)
 		{
-			IDeviceIO deviceIO;
-
-			deviceIO = CreateGpibB1500(bus);
+			IDeviceIO deviceIO = CreateGpibB1500(bus);
 
 			// The device is cleared before the identity query so that stale output does not
 			// corrupt the response.
@@ -66,14 +64,13 @@ namespace Agilent.B1500.Instrumentation.Configuration
 			// next lines.
 			string siclInterfaceName = bus.Gpib.GpibInterface.RetrieveSiclName();
 			string siclAddress = bus.Gpib.GpibInterface.RetriveSiclAddress(interfaceName, address, sessionType);
-			string siclType = bus.Gpib.GpibInterface.InterfaceCardName();
+			bus.Gpib.GpibInterface.InterfaceCardName();
 			bus.Gpib.GpibInterface = new GpibInterface(interfaceName);
 			// int.Parse throws here if the address part is not numeric; the string parser does not
 			// check it.
 			IDeviceIO deviceIO = new GpibSiclWrapper(siclInterfaceName != null ? siclInterfaceName : interfaceName, int.Parse(address), siclAddress);
 			bus.Gpib.AgilentB1500Address = int.Parse(address);
-			SpaVisaResourceNameWriter visaResourceNameWriter = new SpaVisaResourceNameWriter();
-			visaResourceNameWriter.Write(interfaceName, address, sessionType);
+			new SpaVisaResourceNameWriter().Write(interfaceName, address, sessionType);
 			return deviceIO;
 		}
 

@@ -462,16 +462,16 @@ namespace Agilent.B1500.Instrumentation.Configuration {
         private IDeviceIO CreateDeviceIO(BusConfiguration bus) {
             string name;
             string pad;
-            string sad;
+            string sessionType;
 
-            // The device path must split into interface name, primary address and secondary
-            // address. The primary address is parsed as an int below, so a non-numeric value
+            // The device path must split into interface name, primary address and session type.
+            // The primary address is parsed as an int below, so a non-numeric value
             // throws FormatException.
-            if (!SiclDevicePathParser.Parse(devicePath, out name, out pad, out sad))
+            if (!SiclDevicePathParser.Parse(devicePath, out name, out pad, out sessionType))
                 throw new InvalidGpibDeviceNameException(devicePath);
 
 			var realname = bus.Gpib.GpibInterface.RetrieveSiclName();
-            var siclad = bus.Gpib.GpibInterface.RetriveSiclAddress(name, pad, sad);
+            var siclad = bus.Gpib.GpibInterface.RetriveSiclAddress(name, pad, sessionType);
 
             bus.Gpib.GpibInterface.InterfaceCardName();
 
@@ -486,7 +486,7 @@ namespace Agilent.B1500.Instrumentation.Configuration {
 
             bus.Gpib.AgilentB1500Address = int.Parse(pad);
 
-            new SpaVisaResourceNameWriter().Write(name, pad, sad);
+            new SpaVisaResourceNameWriter().Write(name, pad, sessionType);
 
             return io;
         }

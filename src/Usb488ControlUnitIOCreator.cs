@@ -30,8 +30,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
 			// the unit is ready and not in flex service mode.
 			ConfirmFlexServiceMode(device);
 
-			SpaVisaResourceNameWriter visaResourceNameWriter = new SpaVisaResourceNameWriter();
-            visaResourceNameWriter.Write(device.SiclAddress);
+			new SpaVisaResourceNameWriter().Write(device.SiclAddress);
 
 			return device.DeviceIO;
 		}
