@@ -534,9 +534,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
         {
             // Exposes the unit's maskless map to the matrix configuration through the delegate
             // registered in Create/MockupMatrixContext.
-            IResourceDescriptorSet resources
-                = this.unit.MasklessMap.GetResourceDescriptors();
-            return resources;
+            return this.unit.MasklessMap.GetResourceDescriptors();
         }
 
 
@@ -611,9 +609,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
         private UnitDiagnosis
         CreateUnitDiagnosis()
         {
-            var diagnosis
-                = new UnitDiagnosis( Setup.GlobalContext );
-            return diagnosis;
+            return new UnitDiagnosis( Setup.GlobalContext );
         }
 
 

@@ -91,9 +91,8 @@ namespace Agilent.B1500.Instrumentation.Configuration
         protected static string
         GetCommonConfigDirectory()
         {
-            string directory
-                = ServiceConfigurationDirectory.GetCommonConfigDirectory();
-            return IO::Path.Combine(directory, OfflineConfigurationDirectory);
+            return IO::Path.Combine(ServiceConfigurationDirectory.GetCommonConfigDirectory(),
+                OfflineConfigurationDirectory);
         }
 
 
@@ -104,9 +103,8 @@ namespace Agilent.B1500.Instrumentation.Configuration
         protected static string
         GetUserConfigDirectory()
         {
-            string directory
-                = ServiceConfigurationDirectory.GetUserConfigDirectory();
-            return IO::Path.Combine(directory, OfflineConfigurationDirectory);
+            return IO::Path.Combine(ServiceConfigurationDirectory.GetUserConfigDirectory(),
+                OfflineConfigurationDirectory);
         }
 
 
@@ -210,8 +208,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
         protected virtual IResourceDescriptorSet
         QueryMatrixPluggableResourceSet()
         {
-            var resources = new ResourceDescriptorSet();
-            return resources;
+            return new ResourceDescriptorSet();
         }
 
 
@@ -274,8 +271,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
             catch (OfflineOperationException )
             {   // In offline mode, resets the writer that has the possibility
                 // of overwriting an existing SICL alias.
-                var writer = new SpaVisaResourceNameWriter();
-                writer.Clear();
+                new SpaVisaResourceNameWriter().Clear();
             }
 
             context.BuildProc();
