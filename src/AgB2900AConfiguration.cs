@@ -328,20 +328,20 @@ namespace Agilent.B1500.Instrumentation.Configuration
 
 		private Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.ControlUnitIO CreateCuio(Agilent.B1500.Instrumentation.Configuration.AgB2900AControlUnitIOCreator creator)
 		{
-			Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.ControlUnitIO r=creator.Create(this.bus);
+			Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.ControlUnitIO cuio=creator.Create(this.bus);
 
 			// The last IO created decides lineFrequency, and later null IOs inherit that value.
-			this.lineFrequency=r.LineFrequency;
+			this.lineFrequency=cuio.LineFrequency;
 
-			return r;
+			return cuio;
 		}
 		private Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.NullControlUnitIO CreateNullCuio()
 		{
-			Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.NullControlUnitIO r=new Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.NullControlUnitIO();
+			Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.NullControlUnitIO cuio=new Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.NullControlUnitIO();
 
-			r.LineFrequency=this.lineFrequency;
+			cuio.LineFrequency=this.lineFrequency;
 
-			return r;
+			return cuio;
 		}
 		private Agilent.B1500.Instrumentation.Models.AgB2900A.Functions.MainFrameDiagnosis CreateMainFrameDiagnosis()
 		{
@@ -349,9 +349,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
 		}
 		private Agilent.B1500.Instrumentation.Models.AgB2900A.Functions.UnitDiagnosis CreateUnitDiagnosis()
 		{
-			Agilent.B1500.Instrumentation.Models.AgB2900A.Functions.UnitDiagnosis d=new Agilent.B1500.Instrumentation.Models.AgB2900A.Functions.UnitDiagnosis(Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.Setup.GlobalContext);
-
-			return d;
+			return new Agilent.B1500.Instrumentation.Models.AgB2900A.Functions.UnitDiagnosis(Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.Setup.GlobalContext);
 		}
 		private Agilent.B1500.Instrumentation.Models.AgB2900A.Functions.Calibration CreateCalibration()
 		{
@@ -383,15 +381,15 @@ namespace Agilent.B1500.Instrumentation.Configuration
 		{
 			try
 			{
-				string directory=Agilent.B1500.Instrumentation.Configuration.SpaConfiguration.GetCommonConfigDirectory();
+				string path=Agilent.B1500.Instrumentation.Configuration.SpaConfiguration.GetCommonConfigDirectory();
 				
 				// ディレクトリ作成
-				System.IO.Directory.CreateDirectory(directory);
-				directory=System.IO.Path.Combine(directory, file);
+				System.IO.Directory.CreateDirectory(path);
+				path=System.IO.Path.Combine(path, file);
 
 				// FileMode.Create truncates any existing file for this model. Other processes can
 				// still read it while it is being written.
-				using (System.IO.FileStream stream=new System.IO.FileStream(directory, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read))
+				using (System.IO.FileStream stream=new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read))
 				{
 					System.Xml.Serialization.XmlSerializer serializer=new System.Xml.Serialization.XmlSerializer(config.GetType());
 
@@ -401,7 +399,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
 					}
 					catch (System.Exception e)
 					{
-						Agilent.B1500.Instrumentation.Configuration.SpaConfiguration.Log("Failed in XML serialization to "+directory+" : "+e.ToString());
+						Agilent.B1500.Instrumentation.Configuration.SpaConfiguration.Log("Failed in XML serialization to "+path+" : "+e.ToString());
 						// A serialization failure returns false. The file is still left created
 						// and may be empty or partial.
 						return false;

@@ -312,10 +312,10 @@ namespace Agilent.B1500.Instrumentation.Configuration
 		private void ConfigureSubordinates ()
 		{
 			// (1) CONTROL UNIT IO: a new one, through the creator given
-			Primitives.IControlUnitIO cuio = this.cuio = this.CreateCuio();
+			this.cuio = this.CreateCuio();
 
 			// (2) UNIT CONFIGURATION
-			this.CreateCommonFile(this.unit = new Primitives.UnitConfiguration(cuio));
+			this.CreateCommonFile(this.unit = new Primitives.UnitConfiguration(this.cuio));
 
 			// (3) BASIC SETUP
 			PresetSpaGlobalContext(Primitives.Setup.PresetGlobal(
@@ -603,16 +603,14 @@ namespace Agilent.B1500.Instrumentation.Configuration
 				string origin = GetFileName(config);
 				string offline = GetOfflineFileName(config);
 
-				string folder;
-
-				folder = SpaConfiguration.GetUserConfigDirectory();
-				Directory.CreateDirectory(folder);
-				if (File.Exists(folder = Path.Combine(SpaConfiguration.GetUserConfigDirectory(), offline)) == false)
-					if (File.Exists(folder = Path.Combine(SpaConfiguration.GetCommonConfigDirectory(), offline)) == false)
-						if (File.Exists(folder = Path.Combine(SpaConfiguration.GetCommonConfigDirectory(), origin)) == false)
+				string path = SpaConfiguration.GetUserConfigDirectory();
+				Directory.CreateDirectory(path);
+				if (File.Exists(path = Path.Combine(SpaConfiguration.GetUserConfigDirectory(), offline)) == false)
+					if (File.Exists(path = Path.Combine(SpaConfiguration.GetCommonConfigDirectory(), offline)) == false)
+						if (File.Exists(path = Path.Combine(SpaConfiguration.GetCommonConfigDirectory(), origin)) == false)
 							return config;
 
-				using (FileStream stream = new FileStream(folder, FileMode.Open, FileAccess.Read, FileShare.Read))
+				using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
 					XmlSerializer serializer = new XmlSerializer(config.GetType());
 
@@ -624,7 +622,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
 					}
 					catch (Exception exc)
 					{
-						SpaConfiguration.Log("Failed in XML deserialization from "+folder+" : "+exc);
+						SpaConfiguration.Log("Failed in XML deserialization from "+path+" : "+exc);
 						return config;
 					}
 				}

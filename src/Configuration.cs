@@ -834,13 +834,13 @@ namespace Agilent.B1500.Instrumentation.Configuration
 		{
 			try
 			{
-				string dirCommon = GetCommonConfigDirectory();
-				Directory.CreateDirectory(dirCommon);	// Not only Windows but also should not care in unix !!!
+				string path = GetCommonConfigDirectory();
+				Directory.CreateDirectory(path);	// Not only Windows but also should not care in unix !!!
 				
-				dirCommon = Path.Combine(dirCommon, file);
+				path = Path.Combine(path, file);
 				// FileMode.Create truncates any existing file, so every Configure call overwrites
 				// the common layout for that model.
-				using (FileStream stream = new FileStream(dirCommon, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
+				using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
 				{
 					XmlSerializer serializer = new XmlSerializer(config.GetType());
 					try
@@ -849,7 +849,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
 					}
 					catch (Exception e)
 					{
-						Log("Failed in XML serialization to " + dirCommon + " : " + e.ToString());
+						Log("Failed in XML serialization to " + path + " : " + e.ToString());
 						return false;
 					}
 				}
@@ -868,26 +868,26 @@ namespace Agilent.B1500.Instrumentation.Configuration
 			try
 			{
 				string fileName = ComposeFileName(modelName);
-				string orgFileName = ComposeOfflineFileName(modelName);
+				string offlineFileName = ComposeOfflineFileName(modelName);
 
-				string dirUser = GetUserConfigDirectory();
-				Directory.CreateDirectory(dirUser);	// Not only Windows but also should not care in unix !!!
+				string path = GetUserConfigDirectory();
+				Directory.CreateDirectory(path);	// Not only Windows but also should not care in unix !!!
 				string dirCommon = GetCommonConfigDirectory();
 
 				//> cascade "Founctions Unit Offline (w/o null smu library)" .xml
-				if (!File.Exists(dirUser = Path.Combine(dirUser, orgFileName)))
+				if (!File.Exists(path = Path.Combine(path, offlineFileName)))
 				{
-					if (!File.Exists(dirUser = Path.Combine(dirCommon, orgFileName)))
+					if (!File.Exists(path = Path.Combine(dirCommon, offlineFileName)))
 					//> cascade "Founctions Unit (w/o null smu library) " .xml
 					{
-						if (!File.Exists(dirUser = Path.Combine(dirCommon, fileName)))
+						if (!File.Exists(path = Path.Combine(dirCommon, fileName)))
 						//> tied to "UnitConfiguration" .xml
 						{
 							return config;
 						}
 					}
 				}
-				using (FileStream stream = new FileStream(dirUser, FileMode.Open, FileAccess.Read, FileShare.Read))
+				using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
 					XmlSerializer serializer = new XmlSerializer(config.GetType());
 					try
@@ -899,7 +899,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
 					}
 					catch (Exception e)
 					{
-						Log("Failed in XML deserialization from " + dirUser + " : " + e.ToString());
+						Log("Failed in XML deserialization from " + path + " : " + e.ToString());
 						return config;
 					}
 				}

@@ -633,7 +633,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
         {
             restoring = new Procedure[]
             {
-                RestoreAg5270BAsuPreset
+                RestoreAgE5270BAsuPreset
             };
             terminating = new Procedure[]
             {
@@ -783,7 +783,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
             }
         }
 
-        private static void RestoreAg5270BAsuPreset()
+        private static void RestoreAgE5270BAsuPreset()
         {
             try
             {
