@@ -49,18 +49,18 @@ namespace Agilent.B1500.Instrumentation.Configuration
             if (!SiclDevicePathParser.Parse(devicePath, out interface_card_name, out interface_no, out final_portion))
                 throw new InvalidGpibDeviceNameException(devicePath);
 
-            TreatSiclAddress _siclAddress = new TreatSiclAddress();
+            TreatSiclAddress treatSiclAddress = new TreatSiclAddress();
             IDeviceIO deviceIO;
             if (interface_card_name.Contains("USB"))
             {
                 String sicl_name = bus.Usb488.Usb488Interface.RetrieveSiclName();
-                String sicl_address = bus.Usb488.Usb488Interface.RetriveSiclAddress(interface_card_name, _siclAddress.usbSerialDec2Hex(interface_no), final_portion);
+                String sicl_address = bus.Usb488.Usb488Interface.RetriveSiclAddress(interface_card_name, treatSiclAddress.usbSerialDec2Hex(interface_no), final_portion);
                 bus.Usb488.Usb488Interface.InterfaceCardName();
                 // An empty address from the bus settings means none is configured, so one is built
                 // from the SICL name, or from the interface card name when that name is null.
                 if (sicl_address.Equals(String.Empty))
                 {
-                    _siclAddress.CreateUsbSiclAddress(sicl_name == null ? interface_card_name : sicl_name, interface_no, out sicl_address);
+                    treatSiclAddress.CreateUsbSiclAddress(sicl_name == null ? interface_card_name : sicl_name, interface_no, out sicl_address);
                 }
                 deviceIO = new Usb488SiclWrapper(sicl_address);
                 // The bus entry is replaced with the card name parsed from this path, so the saved
@@ -85,7 +85,7 @@ namespace Agilent.B1500.Instrumentation.Configuration
                 bus.LanTcpip.LanInterface.InterfaceCardName();
                 if (sicl_address.Equals(String.Empty))
                 {
-                    int createstate = _siclAddress.CreateLanSiclAddress(sicl_name == null ? interface_card_name : sicl_name, interface_no, final_portion, out sicl_address);
+                    int createstate = treatSiclAddress.CreateLanSiclAddress(sicl_name == null ? interface_card_name : sicl_name, interface_no, final_portion, out sicl_address);
                     // CreateLanSiclAddress reports a bad HiSLIP port as -1 and a bad HiSLIP
                     // parameter as -2, and each is turned into a LanGenericException.
                     if (createstate == -1)
