@@ -209,15 +209,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives
         public ControlUnitIOCollection Cuios { get; private set; }
     }
 
-    public static class Setup
-    {
-        public static SetupContext GlobalContext { get; private set; }
-
-        public static SetupContext PresetGlobal(SetupContext context)
-        {
-            return GlobalContext = context;
-        }
-    }
+    public class Setup : SpaSetup<SetupContext> { }
 }
 
 namespace Agilent.B1500.Instrumentation.Models.AgB2900A.Primitives.ServiceInterface

@@ -153,15 +153,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Primitives
             : base(unit, (ISpaControlUnitIO)cuio, matrix) { }
     }
 
-    public static class Setup
-    {
-        public static SetupContext GlobalContext { get; private set; }
-
-        public static SetupContext PresetGlobal(SetupContext context)
-        {
-            return GlobalContext = context;
-        }
-    }
+    public class Setup : SpaSetup<SetupContext> { }
 }
 
 namespace Agilent.B1500.Instrumentation.Models.AgE5270B.Primitives.ServiceInterface

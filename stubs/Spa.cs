@@ -302,6 +302,17 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
         public void Close() { }
     }
 
+    /// <summary>Shared by the families' Setup: each family's global setup context, kept apart per context type.</summary>
+    public abstract class SpaSetup<TContext>
+    {
+        public static TContext GlobalContext { get; private set; }
+
+        public static TContext PresetGlobal(TContext context)
+        {
+            return GlobalContext = context;
+        }
+    }
+
     /// <summary>Shared by the families' SetupContext: the unit, its control unit and the matrix.</summary>
     public abstract class SpaSetupContext<TUnit> : ISetupContext
     {
